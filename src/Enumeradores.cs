@@ -316,8 +316,8 @@ namespace IxdeFen
                             enumm.Descricao = t.Descricao;
                             enumm.Categoria = t.Categoria;
                         }
-                        lista.Add(enumm);
                     }
+                    lista.Add(enumm);
                 }
             }
             // Sorted by Categoria, then Ordem. Entries with a null Categoria sort first.

@@ -79,10 +79,7 @@ namespace IxdeFen
             typeof(int), typeof(int?),
             typeof(short), typeof(short?),
             typeof(long), typeof(long?),
-            typeof(byte), typeof(byte?),
-            typeof(decimal), typeof(decimal?),
-            typeof(float), typeof(float?),
-            typeof(double), typeof(double?)
+            typeof(byte), typeof(byte?)
         };
         private List<Type> _decimalTypes = new List<Type>()
         {

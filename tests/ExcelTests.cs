@@ -19,6 +19,13 @@ namespace IxdeFen.Tests
         public int Tipo { get; set; }
     }
 
+    public class Saldo
+    {
+        public string Nome { get; set; }
+        public int Qtd { get; set; }
+        public decimal Valor { get; set; }
+    }
+
     public class ExcelTests
     {
         [Fact]
@@ -67,11 +74,11 @@ namespace IxdeFen.Tests
             string caminho = Path.GetTempFileName();
             try
             {
-                var itens = new List<Item> { new Item { Nome = "a", Qtd = 7 } };
+                var itens = new List<Saldo> { new Saldo { Nome = "a", Qtd = 7, Valor = 12.5m } };
                 File.WriteAllBytes(caminho, new ExcelExport().ToExcel("Itens", itens).ToArray());
                 var colunas = new ExcelImport().Import(caminho).Single().Rows.Single().Columns;
-                Assert.Equal(new[] { "Nome", "Qtd" }, colunas.Select(c => c.Name));
-                Assert.Equal(new object[] { "a", 7.0 }, colunas.Select(c => c.Value));
+                Assert.Equal(new[] { "Nome", "Qtd", "Valor" }, colunas.Select(c => c.Name));
+                Assert.Equal(new object[] { "a", 7.0, 12.5 }, colunas.Select(c => c.Value));
             }
             finally
             {

@@ -9,6 +9,16 @@ using Xunit;
 
 namespace IxdeFen.Tests
 {
+    public enum Tela
+    {
+        [TelaAcesso("Vendas", "Pedidos", 2), System.ComponentModel.Description("Pedidos")]
+        Pedidos = 1,
+        [TelaAcesso("Cadastro", "Clientes", 1)]
+        Clientes = 2,
+        [TelaAcesso("Vendas", "Caixa", 1), System.ComponentModel.Description("Caixa")]
+        Caixa = 3
+    }
+
     public class UtilTests
     {
         static void EmPtBR(Action acao)
@@ -153,6 +163,21 @@ namespace IxdeFen.Tests
         {
             Assert.Equal("Distribuidor (Activación Pendiente)", Enumeradores.GetEnumDescription(Enumeradores.TipoCliente.DistribuidorAtivacaoPendente));
             Assert.Equal("PRODUTO", Enumeradores.GetEnumDescription(Enumeradores.TipoProduto.PRODUTO));
+        }
+
+        [Fact]
+        public void GetListaEnum_lists_each_member_above_zero_once_in_order()
+        {
+            var paises = Enumeradores.getListaEnum<Enumeradores.Paises>();
+            Assert.Equal(new[] { 1, 7, 32, 34, 55, 77, 87, 267 }, paises.Select(e => e.Valor));
+            Assert.All(paises, e => Assert.Null(e.Descricao));
+            Assert.Equal(new[] { 1, 2, 3 }, Enumeradores.getListaEnum<Enumeradores.TipoProduto>().Select(e => e.Valor));
+
+            var telas = Enumeradores.getListaEnum<Tela>();
+            Assert.Equal(new[] { 2, 3, 1 }, telas.Select(e => e.Valor));
+            Assert.Equal(new[] { "Cadastro", "Vendas", "Vendas" }, telas.Select(e => e.Categoria));
+            Assert.Equal(new[] { "Clientes", "Caixa", "Pedidos" }, telas.Select(e => e.Descricao));
+            Assert.Equal(new[] { 1, 1, 2 }, telas.Select(e => e.Ordem));
         }
     }
 }
