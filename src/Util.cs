@@ -99,7 +99,7 @@ namespace IxdeFen
         public static List<string> BuscaLatitude(string sEndereco)
         {
             List<string> retorno = new List<string>();
-            string url = "https://maps.google.com/maps/api/geocode/xml?address={0}&sensor=true";
+            string url = WebConfigurationManager.AppSettings["UrlGeocode"] ?? "https://maps.google.com/maps/api/geocode/xml?address={0}&sensor=true";
 
             url = string.Format(url, sEndereco);
 

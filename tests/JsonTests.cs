@@ -69,28 +69,24 @@ namespace IxdeFen.Tests
             Assert.Null(NinjaSerializer.Deserialize<Item>(null));
         }
 
-        static string Executar(CustomJsonResult resultado, out string contentType)
+        // Runs inside the ASP.NET host: under Mono, a new HttpRequest in the test domain turns its
+        // configuration away from App.config, which BuscaLatitude's test reads.
+        static string Executar(CustomJsonResult resultado)
         {
             var writer = new StringWriter();
             var http = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(writer));
             resultado.ExecuteResult(new ControllerContext(new HttpContextWrapper(http), new RouteData(), new Controlador()));
             http.Response.Flush();
-            contentType = http.Response.ContentType;
-            return writer.ToString();
+            return http.Response.ContentType + "|" + writer;
         }
 
         [Fact]
         public void CustomJsonResult_writes_data_denies_get_and_skips_null()
         {
-            string contentType;
-            var resultado = new CustomJsonResult { Data = new Item { Nome = "a", Qtd = 1 }, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
-            Assert.Equal("{\"Nome\":\"a\",\"Qtd\":1}", Executar(resultado, out contentType));
-            Assert.Equal("application/json", contentType);
-
-            Assert.Equal("", Executar(new CustomJsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet }, out contentType));
-            Assert.Equal("application/json", contentType);
-
-            Assert.Throws<InvalidOperationException>(() => Executar(new CustomJsonResult { Data = 1 }, out contentType));
+            Assert.Equal("application/json|{\"Nome\":\"a\",\"Qtd\":1}", Site.Executar(() => Executar(
+                new CustomJsonResult { Data = new Item { Nome = "a", Qtd = 1 }, JsonRequestBehavior = JsonRequestBehavior.AllowGet })));
+            Assert.Equal("application/json|", Site.Executar(() => Executar(new CustomJsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet })));
+            Assert.Throws<InvalidOperationException>(() => Site.Executar(() => Executar(new CustomJsonResult { Data = 1 })));
         }
 
         [Fact]

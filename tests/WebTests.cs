@@ -114,5 +114,17 @@ namespace IxdeFen.Tests
         {
             Assert.Equal("127.0.0.1|http://127.0.0.1:80", Site.Executar(() => Util.IP() + "|" + Util.ObterCaminhoAplicacao()));
         }
+
+        [Fact]
+        public void BuscaLatitude_asks_the_configured_geocoder()
+        {
+            using (new Stubs.GeocodeStub("http://127.0.0.1:18765/"))
+            {
+                Assert.Equal(new[] { "-23.5613", "-46.6565" }, Util.BuscaLatitude("avenida paulista, 1578, são paulo "));
+                Assert.Equal(new[] { "-25.2824", "-57.6350" }, Util.BuscaLatitude("Palacio de López, Asunción"));
+                Assert.Empty(Util.BuscaLatitude("Rua que não existe, 0"));
+            }
+            Assert.Null(Util.BuscaLatitude("Palacio de López, Asunción"));
+        }
     }
 }
