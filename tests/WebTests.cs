@@ -34,7 +34,7 @@ namespace IxdeFen.Tests
         public string Rodar(Func<string> job)
         {
             var cultura = Thread.CurrentThread.CurrentUICulture;
-            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("", "", new StringWriter()));
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("", "", new StringWriter()));
             try { return job(); }
             finally
             {
