@@ -98,7 +98,9 @@ namespace IxdeFen.Tests
             {
                 HttpContext.Current.Request.Cookies.Add(new HttpCookie("ckSitePelvofen", "x"));
                 Cookies.Fechar();
-                return (HttpContext.Current.Response.Cookies["ckSitePelvofen"].Expires < DateTime.Now).ToString();
+                var resposta = HttpContext.Current.Response.Cookies;
+                DateTime expira = resposta[resposta.AllKeys[0]].Expires;
+                return (resposta.AllKeys[0] == "ckSitePelvofen" && expira < DateTime.Now && expira > DateTime.Now.AddMonths(-2)).ToString();
             }));
         }
 
