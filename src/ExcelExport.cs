@@ -250,10 +250,7 @@ namespace IxdeFen
                                             }
                                             else if (column.FormatType == CellFormatType.Data)
                                             {
-                                                // Data cells hold text from ToShortDateString in the
-                                                // current culture. The column's date format does not
-                                                // apply to them, and they sort as text.
-                                                worksheet.Cells[linhaAtual, j + 1].Value = Convert.ToDateTime(val2).ToShortDateString();
+                                                worksheet.Cells[linhaAtual, j + 1].Value = Convert.ToDateTime(val2);
                                             }
                                             else if (column.FormatType == CellFormatType.DataHora)
                                             {

@@ -89,9 +89,9 @@ namespace IxdeFen
                     header = new List<string>();
                     // através do loop de colunas, lê o header;
                     var rr = ws.Cells[startRow, 1, startRow, totalColumns];
-                    foreach (var cell in rr)
+                    for (var c = 1; c <= totalColumns; c++)
                     {
-                        header.Add(cell.Text);
+                        header.Add(rr[startRow, c].Text);
                     }
                     startRow++;
                 }

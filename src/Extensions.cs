@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Linq.Expressions;
 using System.Text;
 using System.Web;
@@ -129,9 +130,9 @@ namespace IxdeFen
 
         public static decimal ConverteDecimal(this string val)
         {
-            // Dots become commas before parsing with the current culture, e.g. "1.5" is parsed as
-            // "1,5".
-            return string.IsNullOrEmpty(val) ? 0.0M : Convert.ToDecimal(val.Replace(".", ","));
+            // Parsed as pt-BR: without a comma, dots become commas, e.g. "1.5" is parsed as "1,5";
+            // with a comma, dots are thousands separators, e.g. "1.234,56".
+            return string.IsNullOrEmpty(val) ? 0.0M : Convert.ToDecimal(val.Contains(",") ? val.Replace(".", "") : val.Replace(".", ","), new CultureInfo("pt-BR"));
         }
 
         public static MvcHtmlString FormataValor(DateTime? valor)

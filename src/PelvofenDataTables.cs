@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.Script.Serialization;
@@ -76,9 +77,8 @@ namespace IxdeFen
         public static IQueryable<T> OrderBy<T>(
                this IQueryable<T> source, string propertyName, string order)
         {
-            // Only the exact lower-case "asc" sorts ascending. Any other value, including null or
-            // "ASC", sorts descending.
-            string strMethod = order == "asc" ? "OrderBy" : "OrderByDescending";
+            // "asc" in any case sorts ascending. Any other value, including null, sorts descending.
+            string strMethod = string.Equals(order, "asc", StringComparison.OrdinalIgnoreCase) ? "OrderBy" : "OrderByDescending";
             var type = typeof(T);
             // Dotted paths reach nested properties: "Cliente.Nome" builds p => p.Cliente.Nome.
             var properties = propertyName.Split('.');
@@ -96,12 +96,8 @@ namespace IxdeFen
             var orderByType = property.PropertyType;
             if (properties.Length > 1)
             {
-                // For a nested path, the key type comes from resolving the second-to-last segment
-                // as a type name in T's namespace. So "Cliente.Nome" needs a type named Cliente
-                // there that Type.GetType can find without an assembly name, otherwise this
-                // throws.
-                orderByType = Type.GetType(type.Namespace + "." + properties[properties.Length - 2])
-                    .GetProperty(properties.Last()).PropertyType;
+                // For a nested path, the key type is the type of the last property on the path.
+                orderByType = propertyAccess.Type;
             }
 
             // The lambda is quoted into a Queryable call so the provider can translate the sort
@@ -266,6 +262,12 @@ namespace IxdeFen
                 }
             }
 
+            // A type already being written higher up this path gives null, so objects that refer
+            // back to each other end there.
+            if (listaTipoHierarquia.Contains("|" + type.FullName + "|"))
+                return null;
+            listaTipoHierarquia += "|" + type.FullName + "|";
+
             // A type counts as a collection when it is an array or its generic definition
             // implements IEnumerable, e.g. List<> or Dictionary<,>. Dictionary entries come out as
             // objects with Key and Value.
@@ -274,13 +276,14 @@ namespace IxdeFen
             {
                 List<string> objColJson = new List<string>();
                 ArrayList normalTypes = new ArrayList();
+                int nulos = 0;
                 if (model is IEnumerable)
                 {
                     foreach (object value in model as IEnumerable)
                     {
                         // não confundir com string pq string tbm foi implementado como cod primitivo
                         // então para deixar ele no else
-                        if (value != null && !value.GetType().IsPrimitive && value.GetType() != typeof(string))
+                        if (value != null && !value.GetType().IsPrimitive && value.GetType() != typeof(string) && _normalTypes.IndexOf(value.GetType()) == -1 && _quotedTypes.IndexOf(value.GetType()) == -1 && !value.GetType().IsEnum)
                         {
                             var child = SerializeObject(value, listaTipoHierarquia);
                             if (child != null)
@@ -299,25 +302,28 @@ namespace IxdeFen
                                 else
                                 {
                                     normalTypes.Add(StringValue(value));
+                                    objColJson.Add(StringValue(value));
+                                    nulos++;
                                 }
                             }
                             else
                             {
-                                // Unquoted values are joined through ToString, which Serialize
-                                // runs under en-US.
-                                normalTypes.Add(value);
+                                // Unquoted values are written through StringValue, which
+                                // Serialize runs under en-US.
+                                normalTypes.Add(StringValue(value));
                             }
                         }
                     }
                 }
 
-                // Items are written only when the list holds only objects or only simple values.
-                // In any other case the result is "[]".
-                if (objColJson.Count == 0 && normalTypes.Count > 0)
+                // Items are written only when the list holds only objects or only simple values,
+                // nulls aside, which keep their place in either. In any other case the result is
+                // "[]".
+                if (objColJson.Count == nulos && normalTypes.Count > 0)
                 {
                     return ("[" + string.Join(",", normalTypes.ToArray()) + "]");
                 }
-                else if (objColJson.Count > 0 && normalTypes.Count == 0)
+                else if (objColJson.Count > 0 && normalTypes.Count == nulos)
                 {
                     return ("[" + string.Join(",", objColJson.ToArray()) + "]");
                 }
@@ -329,6 +335,8 @@ namespace IxdeFen
                 FieldInfo[] fiels = model.GetType().GetFields();
                 foreach (var property in properties)
                 {
+                    if (property.GetIndexParameters().Length > 0)
+                        continue;
                     var propName = "\"" + property.Name + "\"";
                     var propType = property.PropertyType;
 
@@ -338,14 +346,16 @@ namespace IxdeFen
                     {
                         List<string> objColJson = new List<string>();
                         ArrayList normalTypes = new ArrayList();
+                        int nulos = 0;
                         var propValue = property.GetValue(model, null);
                         if (propValue is IEnumerable)
                         {
                             foreach (object value in propValue as IEnumerable)
                             {
-                                // In property lists, values of _normalTypes such as decimal are
-                                // written as simple values rather than recursed.
-                                if (value != null && !value.GetType().IsPrimitive && value.GetType() != typeof(string) && _normalTypes.IndexOf(value.GetType()) == -1)
+                                // In every list, values of _normalTypes and _quotedTypes, such as
+                                // decimal or Guid, and enums are written as simple values rather
+                                // than recursed.
+                                if (value != null && !value.GetType().IsPrimitive && value.GetType() != typeof(string) && _normalTypes.IndexOf(value.GetType()) == -1 && _quotedTypes.IndexOf(value.GetType()) == -1 && !value.GetType().IsEnum)
                                 {
                                     var child = SerializeObject(value, listaTipoHierarquia);
                                     if (child != null)
@@ -364,11 +374,13 @@ namespace IxdeFen
                                         else
                                         {
                                             normalTypes.Add(StringValue(value));
+                                            objColJson.Add(StringValue(value));
+                                            nulos++;
                                         }
                                     }
                                     else
                                     {
-                                        normalTypes.Add(value);
+                                        normalTypes.Add(StringValue(value));
                                     }
                                 }
                             }
@@ -376,11 +388,11 @@ namespace IxdeFen
 
                         // When neither branch applies, as with an empty list, the property gets no
                         // key at all.
-                        if (objColJson.Count == 0 && normalTypes.Count > 0)
+                        if (objColJson.Count == nulos && normalTypes.Count > 0)
                         {
                             output.Add(propName + ":" + "[" + string.Join(",", normalTypes.ToArray()) + "]");
                         }
-                        else if (objColJson.Count > 0 && normalTypes.Count == 0)
+                        else if (objColJson.Count > 0 && normalTypes.Count == nulos)
                         {
                             output.Add(propName + ":" + "[" + string.Join(",", objColJson.ToArray()) + "]");
                         }
@@ -442,11 +454,12 @@ namespace IxdeFen
                     {
                         List<string> objColJson = new List<string>();
                         ArrayList normalTypes = new ArrayList();
+                        int nulos = 0;
                         if (field.GetValue(model) is IEnumerable)
                         {
                             foreach (object value in field.GetValue(model) as IEnumerable)
                             {
-                                if (value != null && !value.GetType().IsPrimitive && value.GetType() != typeof(string))
+                                if (value != null && !value.GetType().IsPrimitive && value.GetType() != typeof(string) && _normalTypes.IndexOf(value.GetType()) == -1 && _quotedTypes.IndexOf(value.GetType()) == -1 && !value.GetType().IsEnum)
                                 {
                                     var child = SerializeObject(value, listaTipoHierarquia);
                                     if (child != null)
@@ -465,21 +478,23 @@ namespace IxdeFen
                                         else
                                         {
                                             normalTypes.Add(StringValue(value));
+                                            objColJson.Add(StringValue(value));
+                                            nulos++;
                                         }
                                     }
                                     else
                                     {
-                                        normalTypes.Add(value);
+                                        normalTypes.Add(StringValue(value));
                                     }
                                 }
                             }
                         }
 
-                        if (objColJson.Count == 0 && normalTypes.Count > 0)
+                        if (objColJson.Count == nulos && normalTypes.Count > 0)
                         {
                             output.Add(propName + ":" + "[" + string.Join(",", normalTypes.ToArray()) + "]");
                         }
-                        else if (objColJson.Count > 0 && normalTypes.Count == 0)
+                        else if (objColJson.Count > 0 && normalTypes.Count == nulos)
                         {
                             output.Add(propName + ":" + "[" + string.Join(",", objColJson.ToArray()) + "]");
                         }
@@ -569,11 +584,10 @@ namespace IxdeFen
             }
             else if (string.IsNullOrEmpty(val) == false)
             {
-                // Text is trimmed, control characters and backslashes are dropped, and double
-                // quotes are escaped. Backslashes are removed before quotes are escaped, so the
-                // added backslash survives: a "b" becomes a \"b\".
+                // Text is trimmed, then backslashes, control characters and double quotes are
+                // escaped: a "b" becomes a \"b\", and a line break \u000a.
                 val = val.Trim();
-                val = val.Remove(new char[] { '\n', '\t', '\r', '\f', '\v', '\\' });
+                val = Regex.Replace(val.Replace("\\", "\\\\"), @"[\u0000-\u001f]", m => string.Format("\\u{0:x4}", (int)m.Value[0]));
                 val = val.Replace("'", "'")
                          .Replace("\"", "\\\"");
             }

@@ -101,7 +101,7 @@ namespace IxdeFen
             List<string> retorno = new List<string>();
             string url = WebConfigurationManager.AppSettings["UrlGeocode"] ?? "https://maps.google.com/maps/api/geocode/xml?address={0}&sensor=true";
 
-            url = string.Format(url, sEndereco);
+            url = string.Format(url, Uri.EscapeDataString(sEndereco));
 
             try
             {
@@ -198,7 +198,9 @@ namespace IxdeFen
                 ms.Position = 0;
                 using (var zip = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Decompress))
                 {
-                    zip.Read(buffer, 0, buffer.Length);
+                    int lidos = 0, n;
+                    while (lidos < buffer.Length && (n = zip.Read(buffer, lidos, buffer.Length - lidos)) > 0)
+                        lidos += n;
                 }
                 return Encoding.UTF8.GetString(buffer);
             }
@@ -298,6 +300,7 @@ namespace IxdeFen
             fullSizeImg.Dispose();
 
             newImg.Save(newFile);
+            newImg.Dispose();
         }
 
         public static object getValue<T>(this T obj, string nmProperty, object defaultValue = null)
@@ -319,7 +322,7 @@ namespace IxdeFen
         {
             foreach (PropertyInfo prop in obj.GetType().GetProperties())
             {
-                if ((prop.CanRead) && (prop.PropertyType.FullName == typeof(string).ToString()))
+                if ((prop.CanRead) && (prop.CanWrite) && (prop.PropertyType.FullName == typeof(string).ToString()))
                 {
                     string teste = (string)prop.GetValue(obj, null);
                     if (!string.IsNullOrEmpty(teste))
@@ -335,7 +338,7 @@ namespace IxdeFen
         {
             foreach (PropertyInfo prop in obj.GetType().GetProperties())
             {
-                if ((prop.CanRead) && (prop.PropertyType.FullName == typeof(string).ToString()))
+                if ((prop.CanRead) && (prop.CanWrite) && (prop.PropertyType.FullName == typeof(string).ToString()))
                 {
                     string teste = (string)prop.GetValue(obj, null);
                     if (!string.IsNullOrEmpty(teste))
@@ -397,8 +400,8 @@ namespace IxdeFen
             else
             {
                 nScale = Math.Max(nScaleH, nScaleW);
-                destY = (Height - sourceHeight * nScale) / 2;
-                destX = (Width - sourceWidth * nScale) / 2;
+                destY = (Height - sourceHeight * Math.Min(nScale, 1)) / 2;
+                destX = (Width - sourceWidth * Math.Min(nScale, 1)) / 2;
             }
 
             if (nScale > 1)
@@ -433,8 +436,8 @@ namespace IxdeFen
 
         public static System.Drawing.Image ScaleImage(Stream ms, Int32 maxWidth, Int32 maxHeight, bool keepRatio = false)
         {
-            System.Drawing.Image image = System.Drawing.Image.FromStream(ms);
-            return ScaleImage(image, maxWidth,maxHeight, keepRatio);
+            using (System.Drawing.Image image = System.Drawing.Image.FromStream(ms))
+                return ScaleImage(image, maxWidth,maxHeight, keepRatio);
         }
 
         public static System.Drawing.Image ScaleImage(System.Drawing.Image image, Int32 maxWidth, Int32 maxHeight, bool keepRatio = false)

@@ -55,8 +55,8 @@ namespace IxdeFen.Tests
             Assert.Equal(new object[] { "Filtro", null, null, null, null }, linha(0));
             Assert.Equal(new object[] { "Todos", null, null, null, null }, linha(1));
             Assert.Equal(new object[] { "Produto", "Qtd", "Preço", "Data", "Tipo" }, linha(2));
-            Assert.Equal(new object[] { "Caneta", 2.0, 1.5, new DateTime(2024, 1, 31).ToShortDateString(), "Distribuidor" }, linha(3));
-            Assert.Equal(new object[] { "Lápis", 3.0, 2.25, new DateTime(2024, 2, 1).ToShortDateString(), "Consumidor" }, linha(4));
+            Assert.Equal(new object[] { "Caneta", 2.0, 1.5, new DateTime(2024, 1, 31).ToOADate(), "Distribuidor" }, linha(3));
+            Assert.Equal(new object[] { "Lápis", 3.0, 2.25, new DateTime(2024, 2, 1).ToOADate(), "Consumidor" }, linha(4));
             Assert.Equal("Total", linha(5)[0]);
 
             using (var pacote = new ExcelPackage(new MemoryStream(bytes)))
@@ -83,6 +83,17 @@ namespace IxdeFen.Tests
             finally
             {
                 File.Delete(caminho);
+            }
+            using (var pacote = new ExcelPackage())
+            {
+                var ws = pacote.Workbook.Worksheets.Add("Lacunas");
+                ws.Cells[1, 2].Value = "B";
+                ws.Cells[1, 4].Value = "D";
+                ws.Cells[2, 1].Value = "a";
+                ws.Cells[2, 4].Value = "d";
+                var colunas = new ExcelImport().Import(pacote.GetAsByteArray()).Single().Rows.Single().Columns;
+                Assert.Equal(new[] { "", "B", "", "D" }, colunas.Select(c => c.Name));
+                Assert.Equal(new object[] { "a", null, null, "d" }, colunas.Select(c => c.Value));
             }
             var vazia = new ExcelImport().Import(new ExcelExport().ToExcel("Vazia", new List<Item>()).ToArray()).Single();
             Assert.Equal("Vazia", vazia.SheetName);

@@ -58,6 +58,8 @@ namespace IxdeFen.Tests
             var itens = new List<Item> { new Item { Qtd = 2 }, new Item { Qtd = 3 }, new Item { Qtd = 1 } };
             Assert.Equal(new[] { 1, 2, 3 }, itens.OrderBy("qtd", "ASC").Select(i => i.Qtd));
             Assert.Equal(new[] { 3, 2, 1 }, itens.OrderBy("QTD", "desc").Select(i => i.Qtd));
+            var pedidos = new List<Pedido> { new Pedido { Cliente = new Item { Nome = "b" } }, new Pedido { Cliente = new Item { Nome = "a" } } };
+            Assert.Equal(new[] { "a", "b" }, pedidos.AsQueryable().OrderBy("Cliente.Nome", "asc").Select(p => p.Cliente.Nome));
             var vazia = new List<Item>();
             Assert.Same(vazia, vazia.OrderBy("Qtd", "asc"));
         }

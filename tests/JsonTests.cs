@@ -30,6 +30,20 @@ namespace IxdeFen.Tests
         public List<Item> Vazia { get; set; }
     }
 
+    public class Conta
+    {
+        public string Nome { get; set; }
+        public List<Lancamento> Lancamentos { get; set; }
+        public List<bool> Pagos { get; set; }
+        public List<decimal> Valores;
+    }
+
+    public class Lancamento
+    {
+        public Guid Id { get; set; }
+        public Conta Conta { get; set; }
+    }
+
     public class JsonTests
     {
         class Controlador : Controller { }
@@ -48,11 +62,19 @@ namespace IxdeFen.Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
             try
             {
-                Assert.Equal("{\"Texto\":\"diz \\\"oi\\\"fim\",\"Valor\":1234.5,\"Ativo\":true,\"Data\":\"2024-03-05T14:07:09\","
+                Assert.Equal("{\"Texto\":\"diz \\\"oi\\\"\\u000afim\",\"Valor\":1234.5,\"Ativo\":true,\"Data\":\"2024-03-05T14:07:09\","
                     + "\"Nulo\":null,\"Tipo\":\"Distribuidor\",\"Cliente\":{\"Nome\":\"Ana\",\"Qtd\":1},"
                     + "\"Itens\":[{\"Nome\":\"a\",\"Qtd\":2},{\"Nome\":\"b\",\"Qtd\":3}],\"Numeros\":[1,2]}",
                     NinjaSerializer.Serialize(pedido));
                 Assert.Equal("pt-BR", Thread.CurrentThread.CurrentCulture.Name);
+
+                var conta = new Conta { Nome = "caixa", Pagos = new List<bool> { true, false }, Valores = new List<decimal> { 1.5m, 2m } };
+                conta.Lancamentos = new List<Lancamento> { new Lancamento { Id = Guid.Empty, Conta = conta }, null };
+                Assert.Equal("{\"Nome\":\"caixa\",\"Lancamentos\":[{\"Id\":\"" + Guid.Empty + "\",\"Conta\":null},null],"
+                    + "\"Pagos\":[true,false],\"Valores\":[1.5,2]}", NinjaSerializer.Serialize(conta));
+                Assert.Equal("[{\"Nome\":\"a\",\"Qtd\":1},null]", NinjaSerializer.Serialize(new object[] { new Item { Nome = "a", Qtd = 1 }, null }));
+                Assert.Equal("[0.5,\"" + Guid.Empty + "\",\"Consumidor\",null]",
+                    NinjaSerializer.Serialize(new List<object> { 0.5m, Guid.Empty, Enumeradores.TipoCliente.Consumidor, null }));
             }
             finally
             {

@@ -21,10 +21,10 @@ namespace IxdeFen.Tests
 
     public class UtilTests
     {
-        static void EmPtBR(Action acao)
+        static void EmCultura(string cultura, Action acao)
         {
             var anterior = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(cultura);
             try { acao(); }
             finally { Thread.CurrentThread.CurrentCulture = anterior; }
         }
@@ -70,9 +70,11 @@ namespace IxdeFen.Tests
             Assert.Equal(42, "42".ConverteInteiro());
             Assert.Equal(0, "".ConverteInteiro());
 
-            EmPtBR(() =>
+            EmCultura("en-US", () => Assert.Equal(1.5m, "1.5".ConverteDecimal()));
+            EmCultura("pt-BR", () =>
             {
                 Assert.Equal(1.5m, "1.5".ConverteDecimal());
+                Assert.Equal(1234.56m, "1.234,56".ConverteDecimal());
                 Assert.Equal("05/03/2024", Extensions.FormataValor(new DateTime(2024, 3, 5)).ToString());
                 Assert.Equal("", Extensions.FormataValor((DateTime?)null).ToString());
                 Assert.Equal("<label style=\"color:Red\">R$ 12,50 (D)</label>", Extensions.FormataValor(12.50m).ToString());
@@ -117,6 +119,7 @@ namespace IxdeFen.Tests
 
                     Assert.Equal(new Size(100, 50), Util.FixedSize(bmp, 100, 100, false).Size);
                     Assert.Equal(new Size(100, 100), Util.FixedSize(bmp, 100, 100, true).Size);
+                    Assert.Equal(new Size(400, 400), Util.FixedSize(bmp, 400, 400, true).Size);
                     Assert.Equal(new Size(100, 50), Util.ScaleImage(bmp, 100, 100, true).Size);
                     Assert.Equal(new Size(100, 100), Util.ScaleImage(bmp, 100, 100).Size);
                     using (var stream = File.OpenRead(original))

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Web;
@@ -68,6 +69,14 @@ namespace IxdeFen.Tests
             {
                 Cookies.SetLanguage();
                 return Devolver();
+            }));
+            Assert.Equal("es-ES|3|es-ES", Site.Executar(() =>
+            {
+                Cookies.SetLanguage("es-ES");
+                Devolver();
+                Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
+                Cookies.SetLanguage();
+                return Devolver() + "|" + Thread.CurrentThread.CurrentUICulture.Name;
             }));
         }
 

@@ -29,12 +29,13 @@ namespace IxdeFen.Classes
                 }
                 else
                 {
-                    cookie.Idioma = idioma;
+                    cookie.Idioma = (string.IsNullOrEmpty(idioma)) ? cookie.Idioma : idioma;
                     cookie.IDIdioma = Cookies.GetIdioma(cookie.Idioma);
                 }
 
+                CultureInfo cultura = new CultureInfo(cookie.Idioma);
                 Salvar(cookie);
-                Thread.CurrentThread.CurrentUICulture = new CultureInfo(cookie.Idioma);
+                Thread.CurrentThread.CurrentUICulture = cultura;
             }
             catch (Exception)
             {
