@@ -134,10 +134,10 @@ namespace IxdeFen
             // works only when LINQ to SQL translates it, and run in memory it throws
             // NotSupportedException. The property must be a string.
             MethodInfo likeMethod = typeof(SqlMethods).GetMethod("Like", new Type[] { typeof(string), typeof(string) });
-            Expression<Func<T, bool>> lamda = Expression.Lambda<Func<T, bool>>(Expression.Call(null, likeMethod,
+            Expression<Func<T, bool>> lambda = Expression.Lambda<Func<T, bool>>(Expression.Call(null, likeMethod,
                                                                                  propertyAccess,
                                                                                  constantExpression), param);
-            return source.Where(lamda);
+            return source.Where(lambda);
         }
 
         //Usado para listas contendo valores no próprio objeto
@@ -332,7 +332,7 @@ namespace IxdeFen
 
             PropertyInfo[] properties = model.GetType().GetProperties();
             {
-                FieldInfo[] fiels = model.GetType().GetFields();
+                FieldInfo[] fields = model.GetType().GetFields();
                 foreach (var property in properties)
                 {
                     if (property.GetIndexParameters().Length > 0)
@@ -443,7 +443,7 @@ namespace IxdeFen
 
                 // Public fields are written after the properties of the same object, in the same
                 // format.
-                foreach (var field in fiels)
+                foreach (var field in fields)
                 {
                     var propName = "\"" + field.Name + "\"";
                     var propType = field.FieldType;
