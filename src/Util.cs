@@ -109,7 +109,6 @@ namespace IxdeFen
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.LoadXml(result);
-                XmlNamespaceManager nsManager = new XmlNamespaceManager(doc.NameTable);
                 XmlNode node = null;
                 node = doc.GetElementsByTagName("location")[0];
 
@@ -147,8 +146,7 @@ namespace IxdeFen
 
             for (int i = 0; i < value.Length; i++)
             {
-                int values = (int)value[i];
-                hex += String.Format("{0:x2}", Convert.ToUInt32(values.ToString()));
+                hex += String.Format("{0:x2}", (int)value[i]);
             }
             return hex;
         }
@@ -324,10 +322,10 @@ namespace IxdeFen
             {
                 if ((prop.CanRead) && (prop.CanWrite) && (prop.PropertyType.FullName == typeof(string).ToString()))
                 {
-                    string teste = (string)prop.GetValue(obj, null);
-                    if (!string.IsNullOrEmpty(teste))
+                    string valor = (string)prop.GetValue(obj, null);
+                    if (!string.IsNullOrEmpty(valor))
                     {
-                        prop.SetValue(obj, teste.Trim(), null);
+                        prop.SetValue(obj, valor.Trim(), null);
                     }
                 }
             }
@@ -340,10 +338,10 @@ namespace IxdeFen
             {
                 if ((prop.CanRead) && (prop.CanWrite) && (prop.PropertyType.FullName == typeof(string).ToString()))
                 {
-                    string teste = (string)prop.GetValue(obj, null);
-                    if (!string.IsNullOrEmpty(teste))
+                    string valor = (string)prop.GetValue(obj, null);
+                    if (!string.IsNullOrEmpty(valor))
                     {
-                        prop.SetValue(obj, teste.ToUpper(), null);
+                        prop.SetValue(obj, valor.ToUpper(), null);
                     }
                 }
             }
@@ -537,8 +535,8 @@ namespace IxdeFen
             List<regrasPromocao> retornar = new List<regrasPromocao>();
 
             //Separar as regras
-            Regex teste = new Regex(@"\#(.*?)\]", RegexOptions.IgnoreCase);
-            var resultado = teste.Matches(formula);
+            Regex regras = new Regex(@"\#(.*?)\]", RegexOptions.IgnoreCase);
+            var resultado = regras.Matches(formula);
             if ((resultado != null) && (resultado.Count > 0))
             {
                 for(int i = 0; i < resultado.Count; i++)
