@@ -258,11 +258,10 @@ namespace IxdeFen
                                             }
                                             else if (column.FormatType == CellFormatType.Enum)
                                             {
-                                                var _enumName = column.TipoEnum;
                                                 // Enum.Parse accepts a member name or a number as
                                                 // text. It throws when the text is neither, or when
                                                 // TipoEnum is null.
-                                                worksheet.Cells[linhaAtual, j + 1].Value = Enum.Parse(_enumName, val2.ToString());
+                                                worksheet.Cells[linhaAtual, j + 1].Value = Enum.Parse(column.TipoEnum, val2.ToString());
                                             }
                                             else
                                             {
@@ -325,23 +324,22 @@ namespace IxdeFen
                             var columnTotal = column.TotalType;
                             if (columnTotal != null)
                             {
-                                var totalValue = column.TotalType;
-                                if (totalValue == TotalColumnType.SUM)
+                                if (columnTotal == TotalColumnType.SUM)
                                 {
                                     // With the header on row 3 and items on rows 4 to 8, column 2
                                     // gets =SUM(R3C2:R8C2) on row 9. With no items the range is
                                     // the header row alone.
                                     worksheet.Cells[linhaAtual, i + 1].FormulaR1C1 = string.Format("=SUM(R{0}C{1}:R{2}C{3})", limiteLinhaTotal, i + 1, linhaAtual - 1, i + 1);
                                 }
-                                else if (totalValue == TotalColumnType.COUNT)
+                                else if (columnTotal == TotalColumnType.COUNT)
                                 {
                                     worksheet.Cells[linhaAtual, i + 1].FormulaR1C1 = string.Format("=COUNT(R{0}C{1}:R{2}C{3})", limiteLinhaTotal, i + 1, linhaAtual - 1, i + 1);
                                 }
-                                else if (totalValue == TotalColumnType.AVG)
+                                else if (columnTotal == TotalColumnType.AVG)
                                 {
                                     worksheet.Cells[linhaAtual, i + 1].FormulaR1C1 = string.Format("=AVERAGE(R{0}C{1}:R{2}C{3})", limiteLinhaTotal, i + 1, linhaAtual - 1, i + 1);
                                 }
-                                else if (totalValue == TotalColumnType.ValorFixo)
+                                else if (columnTotal == TotalColumnType.ValorFixo)
                                 {
                                     // TotalValue must not be null here, because GetType() throws
                                     // on null. Integer values are written as double, unlike in the
